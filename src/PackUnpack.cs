@@ -422,6 +422,57 @@ namespace ProConOS_eCLR
 
             return bOK;
         }
+
+        /// <summary>
+        /// Runs usJobs over the type behind typeHandle and returns the CRC. usCRC carries the
+        /// running CRC through the recursion. The walk ends at the first element that fails, and
+        /// err tells why.
+        /// </summary>
+        public UInt16 getCRCAndCopy(IntPtr typeHandle, ref UInt16 usCRC, Jobs usJobs)
+        {
+            crcAndCopyType(typeHandle, ref usCRC, usJobs);
+            return usCRC;
+        }
+
+        /*
+         * An elementary type goes through elementaryCrcNCopy. A value type takes one nesting level
+         * and walks its fields in declaration order, lying back to back, then gives the level back.
+         * Returns whether every element succeeded.
+         */
+        private bool crcAndCopyType(IntPtr typeHandle, ref UInt16 usCRC, Jobs usJobs)
+        {
+            bool bOK = false;
+            Int32 sizeOfType;
+            bool isElementary;
+            ElemType memberType = (ElemType)TypeInfo.GetType(typeHandle);
+
+            if (false == checkType(memberType, out sizeOfType, out isElementary))
+            {
+                err = ErrorValues.TYPEERR;
+            }
+            else if (true == isElementary)
+            {
+                bOK = elementaryCrcNCopy(toUns(memberType), sizeOfType, ref usCRC, usJobs);
+            }
+            else if (true == checkAndIncrementNestingDepth())
+            {
+                bOK = true;
+                foreach (IntPtr fieldHandle in TypeInfo.GetFieldTypeHandles(typeHandle))
+                {
+                    if (false == crcAndCopyType(fieldHandle, ref usCRC, usJobs))
+                    {
+                        bOK = false;
+                        break;
+                    }
+                }
+                nDepth -= 1;
+            }
+            else
+            {
+                err = ErrorValues.FORMATERR;
+            }
+            return bOK;
+        }
         #endregion /* Methods           */
     }
 }
