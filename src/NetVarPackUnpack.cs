@@ -831,37 +831,44 @@ namespace ProConOS_eCLR
 
         private void InitNative(String parameter, PublisherInfo[] publishers, SubscriberInfo[] subscribers)
         {
+            NVTCPUDPFirmware.InitNative(parameter, publishers, subscribers);
         }
 
         private void ProcessSubscribersListener()
         {
+            NVTCPUDPFirmware.ProcessSubscribersListener();
         }
 
         private bool ProcessPublishersListener(ByteArray[] data)
         {
             //	returns if any data value received from network has changed
-            return true;
+            return NVTCPUDPFirmware.ProcessPublishersListener(data?.Select(entry => entry.data).ToArray());
         }
 
         private void Publish(ByteArray[] data)
         {
+            NVTCPUDPFirmware.Publish(data?.Select(entry => entry.data).ToArray());
         }
 
         private void SendLifeSignal()
         {
+            NVTCPUDPFirmware.SendLifeSignal();
         }
 
         private void SendRequest()
         {
+            NVTCPUDPFirmware.SendRequest();
         }
 
 
         public static void EnterMutex()
         {
+            NVTCPUDPFirmware.EnterMutex();
         }
 
         public static void LeaveMutex()
         {
+            NVTCPUDPFirmware.LeaveMutex();
         }
         #endregion
 

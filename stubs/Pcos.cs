@@ -1,6 +1,8 @@
 // Stand-in for the controller runtime's Eclr.Pcos: the resource that creates and starts the
-// cyclic tasks of the controller's process.
+// cyclic tasks of the controller's process. Each started task runs its job once per period on a
+// background thread of its own, until the process ends.
 using System;
+using System.Collections.Generic;
 using System.Threading;
 
 namespace Eclr.Pcos
@@ -33,13 +35,40 @@ namespace Eclr.Pcos
 
     public static class Resource
     {
+        private static readonly List<Task> notStarted = new List<Task>();
+
         public static Task CreateTask(string name, TaskType type, ushort priority, ThreadStart job, object parameter)
         {
-            return new Task(job);
+            Task task = new Task(job);
+            lock (notStarted)
+            {
+                notStarted.Add(task);
+            }
+            return task;
         }
 
+        /// <summary>
+        /// Starts every task created since the last call.
+        /// </summary>
         public static void StartProcess()
         {
+            lock (notStarted)
+            {
+                foreach (Task task in notStarted)
+                {
+                    new Thread(() => RunCyclic(task)) { IsBackground = true }.Start();
+                }
+                notStarted.Clear();
+            }
+        }
+
+        private static void RunCyclic(Task task)
+        {
+            while (true)
+            {
+                task.Job();
+                Thread.Sleep(TimeSpan.FromMicroseconds(task.PeriodMicroseconds));
+            }
         }
     }
 }
