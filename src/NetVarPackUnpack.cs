@@ -847,7 +847,7 @@ namespace ProConOS_eCLR
 
         private void Publish(ByteArray[] data)
         {
-            NVTCPUDPFirmware.Publish(data?.Select(entry => entry.data).ToArray());
+            NVTCPUDPFirmware.Publish(data.Select(entry => entry.data).ToArray());
         }
 
         private void SendLifeSignal()

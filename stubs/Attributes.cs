@@ -26,9 +26,6 @@ namespace Eclr
     {
         public NetVarDriverAttribute(string name)
         {
-            Name = name;
         }
-
-        public string Name { get; }
     }
 }

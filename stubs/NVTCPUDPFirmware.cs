@@ -52,7 +52,7 @@ namespace Eclr
         /// </summary>
         public static void Publish(byte[][] publisherBuffers)
         {
-            published = Array.ConvertAll(publisherBuffers ?? new byte[0][], buffer => (byte[])buffer?.Clone());
+            published = Array.ConvertAll(publisherBuffers, buffer => (byte[])buffer?.Clone());
         }
 
         public static void SendLifeSignal()
