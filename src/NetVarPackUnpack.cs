@@ -476,14 +476,14 @@ namespace ProConOS_eCLR
             // Typeninformation aus der ClrObjektHandle tabelle holen
             ElemType typeInfo = (ElemType)Eclr.TypeInfo.GetType(packInst.pvData.pRuntimeTypeHandle);
             int sizeOfType = 0;
-            // For a type checkType rejects, nothing is copied and only err is set.
+            // For a type checkType rejects, nothing is copied and err is TYPEERR.
             if (true == packInst.checkType(typeInfo, out sizeOfType, out isElementary))
             {
                 packInst.getCRCAndCopy(packInst.pvData.pRuntimeTypeHandle, ref usort, Jobs.CRCANDCOPY);
             }
             else
             {
-                packInst.err = ErrorValues.PBUFF2SMALL;
+                packInst.err = ErrorValues.TYPEERR;
             }
             return;
         }
@@ -741,7 +741,6 @@ namespace ProConOS_eCLR
             }
 
             InitNative(parameter, publishers, subscribers);
-            taskPrioriry = 0;
             ThreadStart taskjob = new ThreadStart(process);
             Task task = null;
             task = Resource.CreateTask("TaskNVTCPUDP", TaskType.Interrupt, (ushort)taskPrioriry, taskjob, null);

@@ -361,12 +361,15 @@ namespace ProConOS_eCLR
                         {
                             if (true == CRC16.addByteToCRC16((byte)memberType, ref usReceivedCRC))
                             {
-                                // When unpacking, the CRC step also moves both cursors past the
-                                // element without copying. A CRC-only pass therefore walks the
-                                // whole buffer, and the cursors must be reset before a later copy
-                                // pass.
-                                pPackD += sizeOfType;
-                                pData += sizeOfType;
+                                // When unpacking without a copy, the CRC step moves both cursors
+                                // past the element. A CRC-only pass therefore walks the whole
+                                // buffer, and the cursors must be reset before a later copy pass.
+                                // With the copy, the copy step moves them.
+                                if (0x0004 != ((UInt16)usJobs & 0x0004))
+                                {
+                                    pPackD += sizeOfType;
+                                    pData += sizeOfType;
+                                }
                                 bOK = true;
                             }
                             else

@@ -37,9 +37,13 @@ namespace Eclr.Pcos
     {
         private static readonly List<Task> notStarted = new List<Task>();
 
+        /// <summary>The priority the last created task was given.</summary>
+        public static ushort LastCreatedPriority;
+
         public static Task CreateTask(string name, TaskType type, ushort priority, ThreadStart job, object parameter)
         {
             Task task = new Task(job);
+            LastCreatedPriority = priority;
             lock (notStarted)
             {
                 notStarted.Add(task);

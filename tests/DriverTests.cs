@@ -35,12 +35,15 @@ namespace NetVar.Tests
         [Fact]
         public void PublisherOnlySendsNoLifeSignalOrRequest_AndPublishedValueReachesSubscriber()
         {
-            // Publisher only: its cycles run, but no life signal and no request go out.
+            // Publisher only, at the priority set before Init: its cycles run, but no life signal
+            // and no request go out.
+            NVTCPUDP.SetPriority(3);
             NVTCPUDP publisherOnly = new NVTCPUDP();
             publisherOnly.SetGroupNumbers(1, 0);
             publisherOnly.AddPublisherDelegates(data => data[0]++, () => 4);
             int cycles = NVTCPUDPFirmware.SubscribersListenerCalls;
             Init(publisherOnly, 1, 0);
+            Assert.Equal(3, Eclr.Pcos.Resource.LastCreatedPriority);
             Assert.True(WaitUntil(() => NVTCPUDPFirmware.SubscribersListenerCalls >= cycles + 3));
             Assert.Equal(0, NVTCPUDPFirmware.LifeSignalsSent);
             Assert.Equal(0, NVTCPUDPFirmware.RequestsSent);

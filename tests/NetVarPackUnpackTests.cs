@@ -102,6 +102,21 @@ namespace NetVar.Tests
 
             Assert.Equal(NewSample(), value);
             Assert.Equal(23u, offset);
+
+            // The CRC and the copy in one unpacking pass read each element from its own slot.
+            new CRC16();
+            Sample single = new Sample();
+            PackUnpack pack = new PackUnpack();
+            UInt16 crc = 0;
+            fixed (byte* p = samplePacked)
+            {
+                pack.pPackD = p;
+                pack.pData = (byte*)&single;
+                pack.outArrSize = samplePacked.Length;
+                pack.getCRCAndCopy(typeof(Sample).TypeHandle.Value, ref crc, Jobs.GETCRC | Jobs.STOREDATA);
+            }
+            Assert.Equal(default(ErrorValues), pack.err);
+            Assert.Equal(NewSample(), single);
         }
 
         [Fact]
