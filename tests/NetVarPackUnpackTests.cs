@@ -68,6 +68,22 @@ namespace NetVar.Tests
             0x00, 0x00, 0x10, 0x40
         };
 
+        // Runs jobs over type between the whole of buffer and value, as PackData and UnPackData do.
+        private static PackUnpack RunJob(byte[] buffer, byte* value, Type type, Jobs jobs)
+        {
+            new CRC16();
+            PackUnpack pack = new PackUnpack();
+            UInt16 crc = 0;
+            fixed (byte* p = buffer)
+            {
+                pack.pPackD = p;
+                pack.pData = value;
+                pack.outArrSize = buffer.Length;
+                pack.getCRCAndCopy(type.TypeHandle.Value, ref crc, jobs);
+            }
+            return pack;
+        }
+
         private static Sample NewSample()
         {
             return new Sample { b = true, i = 0x12345678, n = new Inner { s = -2, d = 1.5 }, f = 2.25f };
@@ -104,17 +120,8 @@ namespace NetVar.Tests
             Assert.Equal(23u, offset);
 
             // The CRC and the copy in one unpacking pass read each element from its own slot.
-            new CRC16();
             Sample single = new Sample();
-            PackUnpack pack = new PackUnpack();
-            UInt16 crc = 0;
-            fixed (byte* p = samplePacked)
-            {
-                pack.pPackD = p;
-                pack.pData = (byte*)&single;
-                pack.outArrSize = samplePacked.Length;
-                pack.getCRCAndCopy(typeof(Sample).TypeHandle.Value, ref crc, Jobs.GETCRC | Jobs.STOREDATA);
-            }
+            PackUnpack pack = RunJob(samplePacked, (byte*)&single, typeof(Sample), Jobs.GETCRC | Jobs.STOREDATA);
             Assert.Equal(default(ErrorValues), pack.err);
             Assert.Equal(NewSample(), single);
         }
@@ -165,18 +172,9 @@ namespace NetVar.Tests
         [Fact]
         public void NoRoom_IsPBUFF2SMALL_AndTheWalkStopsBeforeCopyingAnything()
         {
-            new CRC16();
             IntThenByte value = new IntThenByte { i = 7, b = 9 };
             byte[] buffer = new byte[3];
-            PackUnpack pack = new PackUnpack();
-            UInt16 crc = 0;
-            fixed (byte* p = buffer)
-            {
-                pack.pPackD = p;
-                pack.pData = (byte*)&value;
-                pack.outArrSize = buffer.Length;
-                pack.getCRCAndCopy(typeof(IntThenByte).TypeHandle.Value, ref crc, Jobs.CRCANDCOPY);
-            }
+            PackUnpack pack = RunJob(buffer, (byte*)&value, typeof(IntThenByte), Jobs.CRCANDCOPY);
 
             Assert.Equal(ErrorValues.PBUFF2SMALL, pack.err);
             Assert.Equal(new byte[3], buffer);
