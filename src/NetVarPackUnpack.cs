@@ -602,10 +602,10 @@ namespace ProConOS_eCLR
     public class NVTCPUDP
     {
         #region Private Methods
-        private static int taskPrioriry;
+        private static int taskPriority;
         private int publisherSendRate;
         private int requestRate;
-        private int liveSignalRate;        
+        private int lifeSignalRate;        
         
         private GetData[] getDataDelegateList;
         private SetData[] setDataDelegateList;
@@ -655,7 +655,7 @@ namespace ProConOS_eCLR
         [Managed]
         public static void SetPriority(int priority) 
         {
-            taskPrioriry = priority;
+            taskPriority = priority;
         }
 
         /// <summary>
@@ -709,7 +709,7 @@ namespace ProConOS_eCLR
             //Send a request to the network periodically            
             requestRate = 1000;
             //Send a signal that the device is alive periodically            
-            liveSignalRate = 1000;
+            lifeSignalRate = 1000;
 
             //allocate required memmory for the publisher and subscriber data buffers
             if (getDataLengthPublisherDelegateList != null)
@@ -743,7 +743,7 @@ namespace ProConOS_eCLR
             InitNative(parameter, publishers, subscribers);
             ThreadStart taskjob = new ThreadStart(process);
             Task task = null;
-            task = Resource.CreateTask("TaskNVTCPUDP", TaskType.Interrupt, (ushort)taskPrioriry, taskjob, null);
+            task = Resource.CreateTask("TaskNVTCPUDP", TaskType.Interrupt, (ushort)taskPriority, taskjob, null);
             task.SetWatchdog(0);
             //Task period is the physical TCP cycle time, not real publishing time slice
             uint taskPeriod = 6000; //6000us
@@ -779,7 +779,7 @@ namespace ProConOS_eCLR
                 }
 
                 //send life sign to other devices
-                if ((time - lastLifeSignalTime) >= liveSignalRate)
+                if ((time - lastLifeSignalTime) >= lifeSignalRate)
                 {
                     SendLifeSignal();
                     lastLifeSignalTime = time;
