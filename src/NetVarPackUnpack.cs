@@ -448,11 +448,11 @@ namespace ProConOS_eCLR
         #region Public Methods
         /// <summary>
         /// All calls share this one PackUnpack and its cursor fields, so packing, unpacking and
-        /// GetDataInfo calls must not overlap. ctor() creates it on first use.
+        /// GetDataInfo calls must not overlap. createInstances() creates it on first use.
         /// </summary>
         private static PackUnpack packInst;
         private static CRC16 crc16Inst;
-        private static void ctor()
+        private static void createInstances()
         {
             packInst = new PackUnpack();
             // Constructing CRC16 fills the shared table that the CRC steps read.
@@ -467,8 +467,8 @@ namespace ProConOS_eCLR
             {
                 return;
             }
-            // usort used for recursive entry in packData
-            UInt16 usort = 0;
+            // usCRC used for recursive entry in packData
+            UInt16 usCRC = 0;
             packInst.pPackD = pPackedData;
             packInst.pData = pData;
 
@@ -479,7 +479,7 @@ namespace ProConOS_eCLR
             // For a type checkType rejects, nothing is copied and err is TYPEERR.
             if (true == packInst.checkType(typeInfo, out sizeOfType, out isElementary))
             {
-                packInst.getCRCAndCopy(packInst.pvData.pRuntimeTypeHandle, ref usort, Jobs.CRCANDCOPY);
+                packInst.getCRCAndCopy(packInst.pvData.pRuntimeTypeHandle, ref usCRC, Jobs.CRCANDCOPY);
             }
             else
             {
@@ -493,7 +493,7 @@ namespace ProConOS_eCLR
         {
             if (packInst == null)
             {
-                ctor();
+                createInstances();
             }
             packInst.pvData = data;
             byte* pData = (byte*)data.pValue;
@@ -525,8 +525,8 @@ namespace ProConOS_eCLR
             {
                 return;
             }
-            // usort used for recursive entry in packData
-            UInt16 usort = 0;
+            // usCRC used for recursive entry in packData
+            UInt16 usCRC = 0;
             //
             packInst.pPackD = pPackedData;
             packInst.pData = pData;
@@ -541,13 +541,13 @@ namespace ProConOS_eCLR
                 return;
             }
 
-            packInst.getCRCAndCopy(packInst.pvData.pRuntimeTypeHandle, ref usort, Jobs.GETCRC);
+            packInst.getCRCAndCopy(packInst.pvData.pRuntimeTypeHandle, ref usCRC, Jobs.GETCRC);
             // The GETCRC pass may move pPackD and pData (elementaryCrcNCopy moves both in its
-            // unpacking CRC step), so both cursors are reset before the STOREDATA pass. usort is
+            // unpacking CRC step), so both cursors are reset before the STOREDATA pass. usCRC is
             // not reset, so the second pass continues from the CRC the first pass left.
             packInst.pPackD = pPackedData;
             packInst.pData = pData;
-            packInst.getCRCAndCopy(packInst.pvData.pRuntimeTypeHandle, ref usort, Jobs.STOREDATA);
+            packInst.getCRCAndCopy(packInst.pvData.pRuntimeTypeHandle, ref usCRC, Jobs.STOREDATA);
             return;
         }
 
@@ -555,7 +555,7 @@ namespace ProConOS_eCLR
         {
             if (packInst == null)
             {
-                ctor();
+                createInstances();
             }
             packInst.pvData = data;
             byte* pData = (byte*)data.pValue;
@@ -580,7 +580,7 @@ namespace ProConOS_eCLR
         {
             if (packInst == null)
             {
-                ctor();
+                createInstances();
             }
             size = data.nLength;
             UInt16 init = 0;
