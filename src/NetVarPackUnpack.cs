@@ -390,10 +390,9 @@ namespace ProConOS_eCLR
         */
         unsafe public static UInt16 calcCRC16(byte* pStream, UInt32 streamLength)
         {
-            UInt16 usResultCrc = (UInt16)0;
-            byte* p = null;
+            UInt16 usResultCrc = 0;
+            byte* p = pStream;
 
-            p = pStream;
             while (streamLength-- != 0)
             {
                 // Table-driven update, one byte per step. The input byte is XORed with the low
@@ -742,8 +741,7 @@ namespace ProConOS_eCLR
 
             InitNative(parameter, publishers, subscribers);
             ThreadStart taskjob = new ThreadStart(process);
-            Task task = null;
-            task = Resource.CreateTask("TaskNVTCPUDP", TaskType.Interrupt, (ushort)taskPriority, taskjob, null);
+            Task task = Resource.CreateTask("TaskNVTCPUDP", TaskType.Interrupt, (ushort)taskPriority, taskjob, null);
             task.SetWatchdog(0);
             //Task period is the physical TCP cycle time, not real publishing time slice
             uint taskPeriod = 6000; //6000us

@@ -333,7 +333,7 @@ namespace ProConOS_eCLR
                             // nothing is copied.
                             if ((outArrSize - (Int32)usedSize) >= sizeOfType)
                             {
-                                copiedBytes = copyBuffer(pPackD, pData, (UInt16)sizeOfType);
+                                copiedBytes = copyBuffer(pPackD, pData, sizeOfType);
                                 if (-1 != copiedBytes)
                                 {
                                     usedSize += (UInt32)copiedBytes;
@@ -395,7 +395,7 @@ namespace ProConOS_eCLR
                                 // Copies from the packed buffer into the value. The byte reversal
                                 // is its own inverse, so a big-endian host reads back what it
                                 // wrote.
-                                copied = copyBuffer(pData, pPackD, (UInt16)sizeOfType);
+                                copied = copyBuffer(pData, pPackD, sizeOfType);
                                 if (-1 != copied)
                                 {
                                     usedSize += (UInt32)copied;
