@@ -134,11 +134,11 @@ namespace NetVar.Tests
             UInt32 size = 0, crc = 0;
             NetVarPackUnpack.GetDataInfo(ref data, ref size, ref crc);
 
-            // Uint8, Uint32, Uint16, Uint64, Uint32: each field's unsigned type of the same width.
+            // Each field's unsigned type of the same width.
             UInt16 expected = 0;
-            foreach (byte type in new byte[] { 0x05, 0x09, 0x07, 0x0B, 0x09 })
+            foreach (ElemType type in new[] { ElemType.Uint8, ElemType.Uint32, ElemType.Uint16, ElemType.Uint64, ElemType.Uint32 })
             {
-                CRC16.addByteToCRC16(type, ref expected);
+                CRC16.addByteToCRC16((byte)type, ref expected);
             }
             Assert.Equal(19u, size);
             Assert.Equal(expected, crc);
